@@ -1,0 +1,11 @@
+namespace BelneLia.Artemis.RSInfrastructure
+{
+    /// <summary>
+    /// Selects which OOMF release the tools target.
+    /// </summary>
+    public enum OOMFVERSION
+    {
+        V35,
+        V36
+    }
+}
