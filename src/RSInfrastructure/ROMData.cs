@@ -614,6 +614,28 @@ namespace BelneLia.Artemis.RSInfrastructure
         {
             int result = 0;
 
+            try
+            {
+                List<string> varsToDelete = new List<string>();
+
+                foreach (KeyValuePair<string, DataSetVariable> entry in this._Inputs)
+                {
+                    if (this._ROMTemplate.GetInternalVariable(entry.Key) != null)
+                    {
+                        varsToDelete.Add(entry.Key);
+                    }
+                }
+
+                foreach (string s in varsToDelete)
+                {
+                    this._Inputs.Remove(s);
+                }
+            }
+            catch (Exception e)
+            {
+                result = e.GetHashCode();
+            }
+
             return result;
         }
 

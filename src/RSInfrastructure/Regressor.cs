@@ -10,14 +10,6 @@ using System.Xml.Serialization;
 namespace BelneLia.Artemis.RSInfrastructure
 {
     #region "RegressionMode enum and supporting class"
-    /// <summary>
-    /// Enum used to indicate regression mode
-    /// </summary>
-    public enum RegressionMode
-    {
-        Unknown, ROMPredict, ROMTune1, ROMTune2, ROMTune3, ROMSave
-    }
-
     public static class RegressionModeUtility
     {
         /// <summary>  Get the regression mode (type of predict) from its corresponding string
@@ -50,7 +42,7 @@ namespace BelneLia.Artemis.RSInfrastructure
     {
         private RegressionMode _Mode = RegressionMode.Unknown;
         /// <summary>
-        /// RegressionMode, see enum above
+        /// RegressionMode, see RegressionMode.cs
         /// </summary>
         public RegressionMode Mode
         {
