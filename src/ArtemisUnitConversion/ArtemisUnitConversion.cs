@@ -87,11 +87,14 @@ namespace BelneLia.Artemis.UOM
             return this._PhysicalType == null ? 1 : 0;
         }
 
+        /// <summary>
+        /// Both units must belong to the selected type; with none selected no unit does.
+        /// </summary>
         public int Convert(String fromUOM, double fromValue, String toUOM, ref double toValue)
         {
             UnitDef from = FindUnit(fromUOM);
             UnitDef to = FindUnit(toUOM);
-            if (this._PhysicalType == null || from == null || to == null || from.PhysicalType != this._PhysicalType || to.PhysicalType != this._PhysicalType)
+            if (from == null || to == null || from.PhysicalType != this._PhysicalType || to.PhysicalType != this._PhysicalType)
             {
                 return 1;
             }
