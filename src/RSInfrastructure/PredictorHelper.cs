@@ -77,8 +77,8 @@ namespace BelneLia.Artemis.RSInfrastructure
         }
 
         /// <summary>
-        /// This blocks until the child process signals the event, with no timeout; if the predictor
-        /// exits without signalling, the call never returns. It always returns 0.
+        /// This blocks until the child process signals the event. It returns 0, or 1 when the
+        /// predictor exits without signalling.
         /// </summary>
         public int Run()
         {
@@ -96,52 +96,67 @@ namespace BelneLia.Artemis.RSInfrastructure
 
             // The event is created before the process starts, so a signal sent early is not lost.
             EventWaitHandle waitEvent = new EventWaitHandle(false, EventResetMode.ManualReset, eventName, out bCreated, security);
-
-            System.Text.StringBuilder sb = new System.Text.StringBuilder();
-
-            //Build the command line
-            sb.Append(" -d ");
-            sb.Append("\"" + _DatasetFile + "\"");
-
-            sb.Append(" -e "); //named event
-            sb.Append(eventName);
-
-            sb.Append(" -l "); //log file
-            sb.Append("\"" + _LogFile + "\"");
-
-            sb.Append(" -r "); //results file
-            sb.Append("\"" + _ResultsFile + "\"");
-
-            // The hypothesis option is added only when a path is given; the other paths are quoted
-            // even when null, which passes an empty pair of quotes.
-            if (!String.IsNullOrEmpty(_HypFile))
-            {
-                sb.Append(" -h "); //hypothesis file, if exists
-                sb.Append("\"" + _HypFile + "\"");
-            }
-
-            sb.Append(" -w "); //working directory
-            sb.Append("\"" + _WorkingDir + "\"");
-
-            ProcessStartInfo pInfo = new ProcessStartInfo();
-            pInfo.FileName = GetExeDir() + "\\ArtemisPredictor.exe";
-            pInfo.UseShellExecute = true;
-            pInfo.RedirectStandardOutput = false;
-            pInfo.CreateNoWindow = true;
-            pInfo.WindowStyle = ProcessWindowStyle.Hidden;
-            pInfo.Arguments = sb.ToString();
-              
-            p = Process.Start(pInfo);
-
-            waitEvent.WaitOne();
             try
             {
-                // The child is killed after it signals, in case it is still running; any failure,
-                // such as the process having already exited, is ignored.
-                p.Kill();
+                System.Text.StringBuilder sb = new System.Text.StringBuilder();
+
+                //Build the command line
+                sb.Append(" -d ");
+                sb.Append("\"" + _DatasetFile + "\"");
+
+                sb.Append(" -e "); //named event
+                sb.Append(eventName);
+
+                sb.Append(" -l "); //log file
+                sb.Append("\"" + _LogFile + "\"");
+
+                sb.Append(" -r "); //results file
+                sb.Append("\"" + _ResultsFile + "\"");
+
+                // The hypothesis option is added only when a path is given; the other paths are quoted
+                // even when null, which passes an empty pair of quotes.
+                if (!String.IsNullOrEmpty(_HypFile))
+                {
+                    sb.Append(" -h "); //hypothesis file, if exists
+                    sb.Append("\"" + _HypFile + "\"");
+                }
+
+                sb.Append(" -w "); //working directory
+                sb.Append("\"" + _WorkingDir + "\"");
+
+                ProcessStartInfo pInfo = new ProcessStartInfo();
+                pInfo.FileName = GetExeDir() + "\\ArtemisPredictor.exe";
+                pInfo.UseShellExecute = true;
+                pInfo.RedirectStandardOutput = false;
+                pInfo.CreateNoWindow = true;
+                pInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                pInfo.Arguments = sb.ToString();
+              
+                using (p = Process.Start(pInfo))
+                {
+                    // The wait ends when the event is set, or when the predictor exits without
+                    // setting it.
+                    while (!waitEvent.WaitOne(1000))
+                    {
+                        if (p.HasExited && !waitEvent.WaitOne(0))
+                        {
+                            ret = 1;
+                            break;
+                        }
+                    }
+                    try
+                    {
+                        // The child is killed after it signals, in case it is still running; any failure,
+                        // such as the process having already exited, is ignored.
+                        p.Kill();
+                    }
+                    catch { }
+                }
             }
-            catch { }
-            waitEvent.Close();   
+            finally
+            {
+                waitEvent.Close();
+            }
           
             return ret;
         }

@@ -1105,10 +1105,6 @@ namespace BelneLia.Artemis.RSInfrastructure
             
             for (int i = 0; i < tfGroupNodeLst.Count; i++)
             {
-                // all misc factors
-                string name = "";
-                double value = 0.0;
-
                 // the misc tuning factor group node
                 XmlNode tfgNode = tfGroupNodeLst.Item(i);
 
@@ -1116,6 +1112,10 @@ namespace BelneLia.Artemis.RSInfrastructure
                 {
                     for (int j = 0; j < tfgNode.ChildNodes.Count; j++)
                     { 
+                        // all misc factors
+                        string name = "";
+                        double value = 0.0;
+
                         // this misc tf node
                         XmlNode miscFacNode = tfgNode.ChildNodes[j];
 
@@ -1313,10 +1313,9 @@ namespace BelneLia.Artemis.RSInfrastructure
                 if (rv_rs == null)
                 {
                     this.WriteLog("Error: " + rshellVar.ID + " does not exist in template");
+                    continue;
                 }
 
-                // rv_rs is still dereferenced after the missing-template log. A null here throws
-                // and becomes the error code in LoadTuningData.
                 if (rv_rs.NN)
                 {
                     result = this.ConvertToInternalUOM(rshellVar);
@@ -2092,9 +2091,7 @@ namespace BelneLia.Artemis.RSInfrastructure
             DataSetVariable feednapVar = null; 
             DataSetVariable feedaroVar = null;
 
-            // This is a case-sensitive compare, unlike the ToUpper checks elsewhere. A BASIS_NA of
-            // "na" falls to the else branch and reads the derived _Inputs values.
-            if (this._Attributes["BASIS_NA"] == "NA")
+            if (this._Attributes["BASIS_NA"].ToUpper() == "NA")
             {
                 feednapVar = this._ROMDataSet.GetVariable("FEEDNAPH");
                 feedaroVar = this._ROMDataSet.GetVariable("FEEDAROM");
@@ -2284,7 +2281,7 @@ namespace BelneLia.Artemis.RSInfrastructure
             DataSetVariable feednapVar = null;
             DataSetVariable feedaroVar = null;
 
-            if (this._Attributes["BASIS_NA"] == "NA")
+            if (this._Attributes["BASIS_NA"].ToUpper() == "NA")
             {
                 feednapVar = this._ROMDataSet.GetVariable("FEEDNAPH");
                 feedaroVar = this._ROMDataSet.GetVariable("FEEDAROM");
@@ -2913,7 +2910,7 @@ namespace BelneLia.Artemis.RSInfrastructure
 
             DataSetVariable feedMassVar = null;
 
-            if (this._Attributes["BASIS_HL"] == "VOLUME")
+            if (this._Attributes["BASIS_HL"].ToUpper() == "VOLUME")
             {
                 feedMassVar = this._Inputs["FEEDMASS"];
             }
@@ -3043,7 +3040,7 @@ namespace BelneLia.Artemis.RSInfrastructure
 
             DataSetVariable feedMassVar = null;
 
-            if (this._Attributes["BASIS_HL"] == "VOLUME")
+            if (this._Attributes["BASIS_HL"].ToUpper() == "VOLUME")
             {
                 feedMassVar = this._Inputs["FEEDMASS"];
             }

@@ -80,8 +80,8 @@ namespace BelneLia.Artemis.RSInfrastructure
                 // Stored before the lookup, so the ID is kept even if the lookup below throws.
                 this._reactor = value;
                 // Every failure is swallowed: a missing file, an unknown ID (SelectSingleNode
-                // returns null, so OuterXml throws) or a bad template. _romTemplate then keeps its
-                // previous value, or null.
+                // returns null, so OuterXml throws) or a bad template. _romTemplate is then null.
+                this._romTemplate = null;
                 try
                 {
                     RSUtility rsUtil = new RSUtility();

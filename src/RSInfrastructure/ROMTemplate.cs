@@ -459,8 +459,7 @@ namespace BelneLia.Artemis.RSInfrastructure
         /// <returns></returns>
         public ROMVariable[] GetInputVars(string templateID)
         {
-            // When no ID matches, rt keeps the last template, so an unknown ID quietly returns
-            // that template's data. An empty array leaves rt null and throws.
+            // An unknown ID, or an empty catalog, gives null, as ROMTemplateHelper.GetTemplate does.
             ROMTemplate rt = null;
             for (int idx = 0; idx < this.Templates.Length; idx++)
             {
@@ -469,6 +468,10 @@ namespace BelneLia.Artemis.RSInfrastructure
                 {
                     break;
                 }
+            }
+            if (rt == null || rt.ID != templateID)
+            {
+                return null;
             }
             // Returns the template's own array, not a copy.
             return rt.Vars.InputVars;
@@ -481,7 +484,7 @@ namespace BelneLia.Artemis.RSInfrastructure
         /// <returns></returns>
         public ROMVariable[] GetOutputVars(string templateID)
         {
-            // Same lookup as GetInputVars: an unknown ID falls back to the last template.
+            // Same lookup as GetInputVars: an unknown ID gives null.
             ROMTemplate rt = null;
             for (int idx = 0; idx < this.Templates.Length; idx++)
             {
@@ -490,6 +493,10 @@ namespace BelneLia.Artemis.RSInfrastructure
                 {
                     break;
                 }
+            }
+            if (rt == null || rt.ID != templateID)
+            {
+                return null;
             }
             return rt.Vars.OutputVars;
         }
@@ -501,7 +508,7 @@ namespace BelneLia.Artemis.RSInfrastructure
         /// <returns></returns>
         public ROMVariable[] GetConstantVars(string templateID)
         {
-            // Same lookup as GetInputVars: an unknown ID falls back to the last template.
+            // Same lookup as GetInputVars: an unknown ID gives null.
             ROMTemplate rt = null;
             for (int idx = 0; idx < this.Templates.Length; idx++)
             {
@@ -510,6 +517,10 @@ namespace BelneLia.Artemis.RSInfrastructure
                 {
                     break;
                 }
+            }
+            if (rt == null || rt.ID != templateID)
+            {
+                return null;
             }
             return rt.Vars.ConVars;
         }
@@ -521,7 +532,7 @@ namespace BelneLia.Artemis.RSInfrastructure
         /// <returns></returns>
         public ROMVariable[] GetDepVars(string templateID)
         {
-            // Same lookup as GetInputVars: an unknown ID falls back to the last template.
+            // Same lookup as GetInputVars: an unknown ID gives null.
             ROMTemplate rt = null;
             for (int idx = 0; idx < this.Templates.Length; idx++)
             {
@@ -530,6 +541,10 @@ namespace BelneLia.Artemis.RSInfrastructure
                 {
                     break;
                 }
+            }
+            if (rt == null || rt.ID != templateID)
+            {
+                return null;
             }
             // Only NN output vars are returned. Unlike ROMTemplate.GetDepVars, internal vars are
             // left out.
@@ -552,7 +567,7 @@ namespace BelneLia.Artemis.RSInfrastructure
         /// <returns></returns>
         public ROMVariable[] GetIndepVars(string templateID)
         {
-            // Same lookup as GetInputVars: an unknown ID falls back to the last template.
+            // Same lookup as GetInputVars: an unknown ID gives null.
             ROMTemplate rt = null;
             for (int idx = 0; idx < this.Templates.Length; idx++)
             {
@@ -561,6 +576,10 @@ namespace BelneLia.Artemis.RSInfrastructure
                 {
                     break;
                 }
+            }
+            if (rt == null || rt.ID != templateID)
+            {
+                return null;
             }
             List<ROMVariable> varList = new List<ROMVariable>();
             for (int idx = 0; idx < rt.Vars.InputVars.Length; idx++)
@@ -581,7 +600,7 @@ namespace BelneLia.Artemis.RSInfrastructure
         /// <returns></returns>
         public ROMAttribute[] GetAttributes(string templateID)
         {
-            // Same lookup as GetInputVars: an unknown ID falls back to the last template.
+            // Same lookup as GetInputVars: an unknown ID gives null.
             ROMTemplate rt = null;
             for (int idx = 0; idx < this.Templates.Length; idx++)
             {
@@ -590,6 +609,10 @@ namespace BelneLia.Artemis.RSInfrastructure
                 {
                     break;
                 }
+            }
+            if (rt == null || rt.ID != templateID)
+            {
+                return null;
             }
             return rt.Attributes;
         }

@@ -152,8 +152,6 @@ namespace BelneLia.Artemis.RSInfrastructure
 
             if (res)
             {
-                // A checkResults.txt left from an earlier run would also satisfy the existence
-                // check in isHypFileLoadable.
                 string reactorFromHypFile = System.IO.File.ReadAllText(Path.Combine(_WorkingDir, "checkResults.txt"));
                 string reactorFromDataSetFile = GetReactorFromInputFile();
 
@@ -185,17 +183,17 @@ namespace BelneLia.Artemis.RSInfrastructure
             if ((filepath == null) || (filepath == "")) return null;
 
             XmlSerializer f = new XmlSerializer(typeof(ROMDataSet));
-            FileStream fs = new FileStream(filepath, FileMode.Open);
+            using (FileStream fs = new FileStream(filepath, FileMode.Open))
+            {
+                XmlReaderSettings settings = new XmlReaderSettings();
+                // DTDs are refused and external resolution is off, so the data file cannot pull in
+                // outside entities.
+                settings.DtdProcessing = DtdProcessing.Prohibit;
+                settings.XmlResolver = null;
+                ROMDataSet resultDataset = (ROMDataSet)f.Deserialize(XmlReader.Create(fs, settings));
 
-            XmlReaderSettings settings = new XmlReaderSettings();
-            // DTDs are refused and external resolution is off, so the data file cannot pull in
-            // outside entities.
-            settings.DtdProcessing = DtdProcessing.Prohibit;
-            settings.XmlResolver = null;
-            ROMDataSet resultDataset = (ROMDataSet)f.Deserialize(XmlReader.Create(fs, settings));
-
-            fs.Close();
-            return resultDataset;
+                return resultDataset;
+            }
 
         }
 
@@ -238,8 +236,13 @@ namespace BelneLia.Artemis.RSInfrastructure
             sb.Append(" -w "); //working directory
             sb.Append("\"" + _WorkingDir + "\"");
 
-            // Run always returns 0, so success here depends on the results file existing.
-            if (Run(sb.ToString(), eventName) == 0 && File.Exists(Path.Combine(_WorkingDir, "checkResults.txt")))
+            // A checkResults.txt from an earlier run is removed, so only this run's file counts.
+            string checkResultsFile = Path.Combine(_WorkingDir, "checkResults.txt");
+            if (File.Exists(checkResultsFile))
+            {
+                File.Delete(checkResultsFile);
+            }
+            if (Run(sb.ToString(), eventName) == 0 && File.Exists(checkResultsFile))
             {
                 return true;
             }
@@ -302,15 +305,13 @@ namespace BelneLia.Artemis.RSInfrastructure
             sb.Append("\"" + _WorkingDir + "\"");
 
             sb.Append(" -x ");
-            // The reactor is not quoted, so a value containing spaces would split into several
-            // arguments.
-            sb.Append(_Reactor);
+            sb.Append("\"" + _Reactor + "\"");
 
            return Run(sb.ToString(),eventName);
         }
         /// <summary>
-        /// This waits with no timeout until the regressor sets the named event, then kills the
-        /// process. The return value is always 0.
+        /// This waits until the regressor sets the named event, then kills the process. It returns 0,
+        /// or 1 when the regressor exits without setting the event.
         /// </summary>
         public int Run(string cmd, string eventName) {
 
@@ -323,24 +324,39 @@ namespace BelneLia.Artemis.RSInfrastructure
             security.AddAccessRule(rule);
 
             EventWaitHandle waitEvent = new EventWaitHandle(false, EventResetMode.ManualReset, eventName, out bCreated, security);
-
-            ProcessStartInfo pInfo = new ProcessStartInfo();
-            pInfo.FileName = GetExeDir() + "\\artemisregressor.exe";
-            pInfo.UseShellExecute = true;
-            pInfo.RedirectStandardOutput = false;
-            pInfo.CreateNoWindow = true;
-            pInfo.WindowStyle = ProcessWindowStyle.Hidden;
-            pInfo.Arguments = cmd;
-
-            p = Process.Start(pInfo);
-
-            waitEvent.WaitOne();
             try
             {
-                p.Kill();
+                ProcessStartInfo pInfo = new ProcessStartInfo();
+                pInfo.FileName = GetExeDir() + "\\artemisregressor.exe";
+                pInfo.UseShellExecute = true;
+                pInfo.RedirectStandardOutput = false;
+                pInfo.CreateNoWindow = true;
+                pInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                pInfo.Arguments = cmd;
+
+                using (p = Process.Start(pInfo))
+                {
+                    // The wait ends when the event is set, or when the regressor exits without
+                    // setting it.
+                    while (!waitEvent.WaitOne(1000))
+                    {
+                        if (p.HasExited && !waitEvent.WaitOne(0))
+                        {
+                            ret = 1;
+                            break;
+                        }
+                    }
+                    try
+                    {
+                        p.Kill();
+                    }
+                    catch { }
+                }
             }
-            catch { }
-            waitEvent.Close();
+            finally
+            {
+                waitEvent.Close();
+            }
 
             return ret;
         }

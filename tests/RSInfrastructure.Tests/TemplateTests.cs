@@ -30,6 +30,10 @@ namespace RSInfrastructure.Tests
             Assert.Equal("VB", this._Helper.GetTemplate("VB_NOSKR").Category);
             Assert.Null(this._Helper.GetTemplate("NOSUCH"));
             Assert.Null(this._Helper.GetROMVariables("NOSUCH", "INPUT", new ROMAttributeSpec[0]));
+            ROMCatalog catalog = this._Helper.GetROMCatalog();
+            Assert.Same(this._Helper.GetTemplate("VB_NOSKR").Vars.InputVars, catalog.GetInputVars("VB_NOSKR"));
+            Assert.Null(catalog.GetInputVars("NOSUCH"));
+            Assert.Null(catalog.GetDepVars("NOSUCH"));
         }
 
         [Fact]
