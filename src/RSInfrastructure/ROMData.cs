@@ -65,7 +65,6 @@ namespace BelneLia.Artemis.RSInfrastructure
 
                 XmlSerializer xs = new XmlSerializer(typeof(ROMDataSet));
                 this._ROMDataSet = (ROMDataSet)xs.Deserialize(new StringReader(xmlStr));
-                xs = null;
             }
             catch (Exception e)
             {
@@ -97,7 +96,6 @@ namespace BelneLia.Artemis.RSInfrastructure
 
                 XmlSerializer xs = new XmlSerializer(typeof(ROMTemplate));
                 this._ROMTemplate = (ROMTemplate)xs.Deserialize(new StringReader(tempStr));
-                xs = null;
             }
             catch (Exception e)
             {
@@ -874,9 +872,6 @@ namespace BelneLia.Artemis.RSInfrastructure
             // When every listed variable is present, yield tuning stays enabled.
             if (removeitems.Count == 0)
             {
-                keepitems = null;
-                removeitems = null;
-
                 return result;
             }
 
@@ -919,16 +914,10 @@ namespace BelneLia.Artemis.RSInfrastructure
                 }
 
                 this.WriteLog("Provide data for the following variables to estimate these tuning factors: " + sb.ToString() + ".");
-
-                sb.Clear();
-                sb = null;
             }
 
             // This is reached both for partial data and when none of the variables is present.
             this._yieldTuning = false;
-
-            keepitems = null;
-            removeitems = null;
 
             return result;
         }
@@ -972,7 +961,7 @@ namespace BelneLia.Artemis.RSInfrastructure
                 if (depNodeAttr != null)
                 {
                     // this tuning factor group id
-                    string depVarID = depNodeAttr.Value.ToString();
+                    string depVarID = depNodeAttr.Value;
 
                     // new tuning factor group
                     DataSetTuningFactorGroup dstfg = new DataSetTuningFactorGroup();

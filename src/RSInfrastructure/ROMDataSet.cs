@@ -94,11 +94,10 @@ namespace BelneLia.Artemis.RSInfrastructure
                     // The ID goes into the XPath unescaped. An ID containing a double quote breaks
                     // the expression, and the catch below then hides the error.
                     string templateXML = config.SelectSingleNode("//rom/templates/template[@id=\"" + this._reactor + "\"]").OuterXml;
-                    System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(ROMTemplate));
+                    XmlSerializer serializer = new XmlSerializer(typeof(ROMTemplate));
                     // The template element is re-serialized and parsed as its own document, whose
                     // root must be <template>, matching the XmlRoot on ROMTemplate.
-                    this._romTemplate = ((BelneLia.Artemis.RSInfrastructure.ROMTemplate)(serializer.Deserialize(new System.IO.StringReader(templateXML))));
-                    serializer = null;
+                    this._romTemplate = (ROMTemplate)serializer.Deserialize(new System.IO.StringReader(templateXML));
                 }
                 catch (Exception)
                 {

@@ -22,7 +22,7 @@ namespace BelneLia.Artemis.RSInfrastructure
             // whose last 3 have an empty first column give 7. All-blank data gives 0.
             for (int i = idx; i > 0; i--)
             {
-                if (((xlsData[i, 1] != null) && ((xlsData[i, 1].ToString() != string.Empty))))
+                if (xlsData[i, 1] != null && xlsData[i, 1].ToString() != string.Empty)
                 {
                     break;
                 }

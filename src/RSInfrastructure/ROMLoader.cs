@@ -24,9 +24,8 @@ namespace BelneLia.Artemis.RSInfrastructure
                 RSUtility util = new RSUtility();
                 assem = Assembly.LoadFile(util.GetExeDir() + "\\ArtemisROM.dll");
             }
-            catch (Exception exc)
+            catch (Exception)
             {
-                string s = exc.Message;
                 try
                 {
                     // If this fails, the message set in the catch is overwritten by the general

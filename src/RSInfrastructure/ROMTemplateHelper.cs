@@ -40,7 +40,6 @@ namespace BelneLia.Artemis.RSInfrastructure
                 string catStr = doc.SelectSingleNode("//rom").OuterXml;
                 var catSer = new XmlSerializer(typeof(ROMCatalog));
                 this._romcat = (ROMCatalog)catSer.Deserialize(new StringReader(catStr));
-                catSer = null;
             }
         }
 
@@ -95,7 +94,7 @@ namespace BelneLia.Artemis.RSInfrastructure
         /// Returns null when the template is not found, so callers must check before use.
         /// </summary>
         public ROMVariable[] GetROMVariables(string templateID, string portID,
-                                          BelneLia.Artemis.RSInfrastructure.ROMAttributeSpec[] attrSpecs)
+                                          ROMAttributeSpec[] attrSpecs)
         {
             ROMVariable[] variables = null;
             ROMTemplate t = this.GetTemplate(templateID);

@@ -36,16 +36,7 @@ namespace BelneLia.Artemis.RSInfrastructure
         public double[] Values
         {
             get { return this._Values; }
-            set
-            {
-                // Clearing before assigning has no effect on the result. The setter only replaces
-                // the reference.
-                if (this._Values != null)
-                {
-                    this._Values = null;
-                }
-                this._Values = value;
-            }
+            set { this._Values = value; }
         }
     }
 }

@@ -12,7 +12,7 @@ namespace BelneLia.Artemis.UOM
 {
     public class UnitService : IUnitService
     {
-        System.Reflection.Assembly _assembly;
+        Assembly _assembly;
 
         /// <summary>
         /// Returns 0 when either load succeeds and 1 when both fail; only the second failure's
@@ -27,20 +27,19 @@ namespace BelneLia.Artemis.UOM
                 string dir = util.GetExeDir();
                 // The copy beside the executable is tried first; the name-based load below runs
                 // only if this throws.
-                _assembly = System.Reflection.Assembly.LoadFile(dir + "\\ArtemisUOM.dll");
+                _assembly = Assembly.LoadFile(dir + "\\ArtemisUOM.dll");
 
             }
-            catch (System.Exception e)
+            catch (Exception)
             {
-                string s = e.Message;
                 try
                 {
-                    _assembly = System.Reflection.Assembly.Load("ArtemisUnitConversion");
+                    _assembly = Assembly.Load("ArtemisUnitConversion");
                 }
-                catch (System.Exception ex2)
+                catch (Exception ex2)
                 {
                     statusMsg = ex2.Message;
-                    ret = (int)1;
+                    ret = 1;
                     _assembly = null;
                 }
             }
@@ -54,14 +53,14 @@ namespace BelneLia.Artemis.UOM
         /// </summary>
         public IUnitConversion GetInterface(ref string statusMsg)
         {
-            IUnitConversion ret = (IUnitConversion)null;
-            if (_assembly == (System.Reflection.Assembly)null)
+            IUnitConversion ret = null;
+            if (_assembly == null)
             {
                 statusMsg = "Unit conversion service not initialized";
             }
             else
             {
-                ret = (IUnitConversion)System.Activator.CreateInstance(_assembly.GetType("BelneLia.Artemis.UOM.ArtemisUnitConversion"));
+                ret = (IUnitConversion)Activator.CreateInstance(_assembly.GetType("BelneLia.Artemis.UOM.ArtemisUnitConversion"));
             }
             return ret;
         }
