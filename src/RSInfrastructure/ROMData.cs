@@ -1301,7 +1301,7 @@ namespace BelneLia.Artemis.RSInfrastructure
 
                 if (rv_rs == null)
                 {
-                    this.WriteLog("Error: " + rshellVar.ID + " does not exist in template");
+                    this.WriteLog(errPrefix + rshellVar.ID + " does not exist in template");
                     continue;
                 }
 
@@ -1483,7 +1483,7 @@ namespace BelneLia.Artemis.RSInfrastructure
 
             if (rv_rs == null)
             {
-                this.WriteLog("Error: " + varid + " does not exist in template");
+                this.WriteLog(errPrefix + varid + " does not exist in template");
                 return 1;
             }
 
@@ -1533,7 +1533,7 @@ namespace BelneLia.Artemis.RSInfrastructure
 
             if (rv_rs == null)
             {
-                this.WriteLog("Error: " + varid + " does not exist in template");
+                this.WriteLog(errPrefix + varid + " does not exist in template");
                 return 1;
             }
 

@@ -73,7 +73,7 @@ namespace BelneLia.Artemis.RSInfrastructure
         public ROMEquipmentSection[] EquipmentSections { get; set; }
 
         /// <summary>
-        /// Gets the RO m_ variables.
+        /// Gets the ROM variables.
         /// </summary>
         /// <param name="portID">Port Type as Input, Output or Constants.</param>
         /// <param name="attrSpecs">Attribute spec objects.</param>

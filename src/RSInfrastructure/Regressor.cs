@@ -9,7 +9,7 @@ using System.Xml.Serialization;
 
 namespace BelneLia.Artemis.RSInfrastructure
 {
-    #region "RegressionMode enum and supporting class"
+    #region "RegressionMode supporting class"
     public static class RegressionModeUtility
     {
         /// <summary>  Get the regression mode (type of predict) from its corresponding string
